@@ -276,8 +276,6 @@ namespace RAS
                 this.serialPort1.Parity = Parity.None;
                 this.serialPort1.DataBits = 8;
                 this.serialPort1.StopBits = StopBits.One;
-                if (this.comboBox2.SelectedItem != (object)"")
-                    this.serialPort1.BaudRate = Convert.ToInt32(this.comboBox2.SelectedItem);
                 if (this.comboBox1.SelectedItem != null && this.comboBox1.SelectedItem != (object)"")
                 {
                     this.Portname = this.comboBox1.SelectedItem.ToString();
@@ -285,10 +283,18 @@ namespace RAS
                 }
                 try
                 {
+                    if (this.comboBox2.SelectedItem != (object)"")
+                        this.serialPort1.BaudRate = Convert.ToInt32(this.comboBox2.SelectedItem);
                     this.serialPort1.Open();
                     this.button3.Enabled = true;
                     SerialDataReceivedEventHandler receivedEventHandler = new SerialDataReceivedEventHandler(this.OnDataReceived);
                     this.serialPort1.DataReceived += receivedEventHandler;
+                    this.toolStripStatusLabel1.Text = (string)this.Portname + " : Open!";
+                    this.button1.Text = "Close";
+                }
+                catch (IOException ex)
+                {
+                    Console.WriteLine(((object)ex).ToString());
                 }
                 catch (UnauthorizedAccessException ex)
                 {
@@ -304,11 +310,6 @@ namespace RAS
                 {
                     invalidOperationException = ex;
                     Console.WriteLine(((object)invalidOperationException).ToString());
-                }
-                finally
-                {
-                    this.toolStripStatusLabel1.Text = (string)this.Portname + " : Open!";
-                    this.button1.Text = "Close";
                 }
             }
             GC.KeepAlive((object)this);
@@ -417,8 +418,11 @@ namespace RAS
             }
             finally
             {
-                if (this.checkBox1.Checked)
-                    this.textBox1.Text = this.textBox1.Text + str1 + "\r\n";
+                this.BeginInvoke((MethodInvoker)delegate
+                {
+                    if (this.checkBox1.Checked)
+                        this.textBox1.Text = this.textBox1.Text + str1 + "\r\n";
+                });
             }
       
             GC.KeepAlive((object)this);

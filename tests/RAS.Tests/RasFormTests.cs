@@ -52,14 +52,17 @@ namespace RAS.Tests
             this.Get<Button>("button1").PerformClick();
         }
 
-        // Mono's SerialPort never raises DataReceived itself: do the framework's part once the bytes have arrived.
+        // Mono's SerialPort never raises DataReceived itself: do the framework's part, on a worker thread as it does, once the bytes have arrived.
         private void DeviceSends(string text)
         {
             this.device.Write(text);
             for (int wait = 0; this.FormPort.BytesToRead < text.Length && wait < 200; ++wait)
                 Thread.Sleep(10);
             var args = typeof(SerialDataReceivedEventArgs).GetConstructors(BindingFlags.NonPublic | BindingFlags.Instance)[0].Invoke(new object[] { SerialData.Chars });
-            typeof(SerialPort).GetMethod("OnDataReceived", BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { typeof(SerialDataReceivedEventArgs) }, null).Invoke(this.FormPort, new[] { args });
+            var raise = new Thread(() => typeof(SerialPort).GetMethod("OnDataReceived", BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { typeof(SerialDataReceivedEventArgs) }, null).Invoke(this.FormPort, new[] { args }));
+            raise.Start();
+            raise.Join();
+            Application.DoEvents();
         }
 
         [Fact]
@@ -98,6 +101,19 @@ namespace RAS.Tests
             Assert.Equal(Port + " : Close!", this.Status(0));
             Assert.Equal("Open", this.Get<Button>("button1").Text);
             Assert.False(this.Get<Button>("button3").Enabled);
+
+            // A port that has gone since start, and a typed speed that is not in the list, both fail to open.
+            this.Get<ComboBox>("comboBox1").Items.Add("/dev/ttyUSB9");
+            this.Get<ComboBox>("comboBox1").SelectedItem = "/dev/ttyUSB9";
+            this.Get<Button>("button1").PerformClick();
+            this.Get<ComboBox>("comboBox1").SelectedItem = Port;
+            this.Get<ComboBox>("comboBox2").SelectedIndex = -1;
+            this.Get<ComboBox>("comboBox2").Text = "57600";
+            this.Get<Button>("button1").PerformClick();
+            Assert.False(this.FormPort.IsOpen);
+            Assert.Equal(Port + " : Close!", this.Status(0));
+            Assert.Equal("Open", this.Get<Button>("button1").Text);
+            Assert.False(this.Get<Button>("button3").Enabled);
         }
 
         [Fact]
@@ -121,9 +137,12 @@ namespace RAS.Tests
         [Fact]
         public void ReceivedBytesShowOnlyWhileReceiverIsChecked()
         {
+            int shownOn = 0;
+            this.Get<TextBox>("textBox1").TextChanged += (sender, e) => shownOn = Thread.CurrentThread.ManagedThreadId;
             this.OpenAt115200();
             this.DeviceSends("ping");
             Assert.Equal("ping\r\n", this.Get<TextBox>("textBox1").Text);
+            Assert.Equal(Thread.CurrentThread.ManagedThreadId, shownOn);
 
             this.Get<CheckBox>("checkBox1").Checked = false;
             this.DeviceSends("pong");
