@@ -5,8 +5,6 @@ namespace RAS
     using System.Drawing;
     using System.IO;
     using System.IO.Ports;
-    using System.Runtime.ExceptionServices;
-    using System.Runtime.InteropServices;
     using System.Windows.Forms;
 
     public class RasForm : Form
@@ -35,10 +33,9 @@ namespace RAS
         private Timer timer1;
         private byte[] ReceiverBytes;
 
-        [HandleProcessCorruptedStateExceptions]
-        protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+        protected override void Dispose(bool disposing)
         {
-            if (A_0)
+            if (disposing)
                 try
                 {
                     this.DisposeComponents();
