@@ -57,7 +57,6 @@ namespace RAS
                     components.Dispose();
                 
             }
-            GC.KeepAlive((object)this);
         }
 
         public RasForm()
@@ -251,7 +250,6 @@ namespace RAS
             this.SerialPort_Para_Init();
             this.StatusStrip_Init();
             this.windir = Environment.GetEnvironmentVariable("windir");
-            GC.KeepAlive((object)this);
         }
 
         private void button1_Click(object sender, EventArgs e)
@@ -309,7 +307,6 @@ namespace RAS
                     Console.WriteLine(((object)invalidOperationException).ToString());
                 }
             }
-            GC.KeepAlive((object)this);
         }
 
         private void SerialPort_Init()
@@ -331,8 +328,6 @@ namespace RAS
                 ex = x;
                 Console.WriteLine(((object)ex).ToString());
             }
-
-            GC.KeepAlive((object)this);
         }
 
         private void SerialPort_Para_Init()
@@ -342,7 +337,6 @@ namespace RAS
             this.comboBox2.Items.Add((object)"38400");
             this.comboBox2.Items.Add((object)"115200");
             this.comboBox2.SelectedIndex = 0;
-            GC.KeepAlive((object)this);
         }
 
         private void StatusStrip_Init()
@@ -351,7 +345,6 @@ namespace RAS
             this.toolStripStatusLabel3.Text = now.ToString("yyyy-MM-dd HH:mm:ss");
             this.timer1.Interval = 1000;
             this.timer1.Start();
-            GC.KeepAlive((object)this);
         }
 
         private void comboBox1_SelectedIndexChanged(object sender, EventArgs e)
@@ -365,7 +358,6 @@ namespace RAS
         private void button2_Click(object sender, EventArgs e)
         {
             this.textBox1.Text = string.Empty;
-            GC.KeepAlive((object)this);
         }
 
         private void backgroundWorker1_DoWork(object sender, DoWorkEventArgs e)
@@ -374,7 +366,6 @@ namespace RAS
             {
             }
             e.Cancel = true;
-            GC.KeepAlive((object)this);
         }
 
         private void OnRunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
@@ -391,7 +382,6 @@ namespace RAS
             {
                 Console.WriteLine("SerialPort Receiver Stop!\r\n");
             }
-            GC.KeepAlive((object)this);
         }
 
         private void OnDataReceived(object sender, SerialDataReceivedEventArgs e)
@@ -421,15 +411,12 @@ namespace RAS
                         this.textBox1.Text = this.textBox1.Text + str1 + "\r\n";
                 });
             }
-      
-            GC.KeepAlive((object)this);
         }
 
         private void timer1_Tick(object sender, EventArgs e)
         {
             DateTime now = DateTime.Now;
             this.toolStripStatusLabel3.Text = now.ToString("yyyy-MM-dd HH:mm:ss");
-            GC.KeepAlive((object)this);
         }
 
         private void button3_Click(object sender, EventArgs e)
@@ -469,7 +456,6 @@ namespace RAS
                     this.toolStripStatusLabel2.Text = "Write Bytes : " + length.ToString();
                 }
             }
-            GC.KeepAlive((object)this);
         }
 
         private void OnProgressChanged(object sender, ProgressChangedEventArgs e)
@@ -488,11 +474,7 @@ namespace RAS
             StreamWriter streamWriter2 = (StreamWriter)null;
             log = "log.txt";
             contents = this.textBox2.Text;
-            if (contents == "")
-            {
-                GC.KeepAlive((object)this);
-            }
-            else
+            if (contents != "")
             {
                 if (File.Exists(log))
                 {
@@ -536,7 +518,6 @@ namespace RAS
                         Console.WriteLine(((object)e).ToString() + "\r\n");
                     }
                 }
-                GC.KeepAlive((object)this);
             }
         }
     }
