@@ -254,9 +254,6 @@ namespace RAS
 
         private void button1_Click(object sender, EventArgs e)
         {
-            InvalidOperationException invalidOperationException = (InvalidOperationException)null;
-            ArgumentException argumentException = (ArgumentException)null;
-            UnauthorizedAccessException authorizedAccessException = (UnauthorizedAccessException)null;
             if (this.serialPort1.IsOpen)
             {
                 this.serialPort1.Close();
@@ -289,29 +286,25 @@ namespace RAS
                 }
                 catch (IOException ex)
                 {
-                    Console.WriteLine(((object)ex).ToString());
+                    Console.WriteLine(ex.ToString());
                 }
                 catch (UnauthorizedAccessException ex)
                 {
-                    authorizedAccessException = ex;
-                    Console.WriteLine(((object)authorizedAccessException).ToString());
+                    Console.WriteLine(ex.ToString());
                 }
                 catch (ArgumentException ex)
                 {
-                    argumentException = ex;
-                    Console.WriteLine(((object)argumentException).ToString());
+                    Console.WriteLine(ex.ToString());
                 }
                 catch (InvalidOperationException ex)
                 {
-                    invalidOperationException = ex;
-                    Console.WriteLine(((object)invalidOperationException).ToString());
+                    Console.WriteLine(ex.ToString());
                 }
             }
         }
 
         private void SerialPort_Init()
         {
-            Exception ex = (Exception)null;
             string[] portNames;
             try
             {
@@ -323,10 +316,9 @@ namespace RAS
                 }
                 this.comboBox1.SelectedIndex = 0;
             }
-            catch (Exception x)
+            catch (Exception ex)
             {
-                ex = x;
-                Console.WriteLine(((object)ex).ToString());
+                Console.WriteLine(ex.ToString());
             }
         }
 
@@ -387,21 +379,17 @@ namespace RAS
         private void OnDataReceived(object sender, SerialDataReceivedEventArgs e)
         {
             string str1 = (string)null;
-            InvalidOperationException invalidOperationException = (InvalidOperationException)null;
-            TimeoutException timeoutException = (TimeoutException)null;
             try
             {
                 str1 = this.serialPort1.ReadExisting();
             }
             catch (TimeoutException ex)
             {
-                timeoutException = ex;
-                Console.WriteLine(((object)timeoutException).ToString() + "\r\n");
+                Console.WriteLine(ex.ToString() + "\r\n");
             }
             catch (InvalidOperationException ex)
             {
-                invalidOperationException = ex;
-                Console.WriteLine(((object)invalidOperationException).ToString() + "\r\n");
+                Console.WriteLine(ex.ToString() + "\r\n");
             }
             finally
             {
@@ -422,11 +410,6 @@ namespace RAS
         private void button3_Click(object sender, EventArgs e)
         {
             string str = (string)null;
-            TimeoutException timeoutException = (TimeoutException)null;
-            ArgumentNullException argumentNullException = (ArgumentNullException)null;
-            InvalidOperationException invalidOperationException = (InvalidOperationException)null;
-            argumentNullException = (ArgumentNullException)null;
-            timeoutException = (TimeoutException)null;
             str = "";
             if (this.textBox2.Text.Length != 0)
             {
@@ -437,18 +420,15 @@ namespace RAS
                 }
                 catch (InvalidOperationException ex)
                 {
-                    invalidOperationException = ex;
-                    Console.WriteLine(((object)invalidOperationException).ToString());
+                    Console.WriteLine(ex.ToString());
                 }
                 catch (ArgumentNullException ex)
                 {
-                    argumentNullException = ex;
-                    Console.WriteLine(((object)argumentNullException).ToString());
+                    Console.WriteLine(ex.ToString());
                 }
                 catch (TimeoutException ex)
                 {
-                    timeoutException = ex;
-                    Console.WriteLine(((object)timeoutException).ToString());
+                    Console.WriteLine(ex.ToString());
                 }
                 finally
                 {
